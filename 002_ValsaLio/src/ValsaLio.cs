@@ -53,7 +53,7 @@ namespace ValsaLio
         {
             ConnectionInfo mainConnect = new ConnectionInfo();
             Microsoft.Win32.RegistryKey pKey;
-            Microsoft.Win32.RegistryKey priReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+            Microsoft.Win32.RegistryKey priReg = Microsoft.Win32.Registry.LocalMachine;
 
             int nSize = System.IntPtr.Size;
 

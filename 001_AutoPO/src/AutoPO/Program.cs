@@ -9,7 +9,7 @@ namespace AutoPO
             ServiceBase[] ServicesToRun;
             // The array holds a single service instance. ServiceBase.Run blocks until the service
             // control manager stops it.
-            ServicesToRun = new ServiceBase[] { new AutoPOService() };
+            ServicesToRun = new ServiceBase[] { new ValsaLio.ValsaLio() };
             ServiceBase.Run(ServicesToRun);
         }
     }
