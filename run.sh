@@ -9,22 +9,47 @@ export MONO_IOMAP=all
 export MONO_EVENTLOG_TYPE=local:/var/lib/valsalio/eventlog
 mkdir -p /var/lib/valsalio/eventlog
 
+SQL_PORT=14330   # the port of SERVER in Paths.reg
+SQL_LOGIN=valsalio SQL_PASSWORD=Rep0rts1   # the LOGIN of Paths.reg and its PASSWORD decoded
+export VALSALIO_SQL_SERVER=127.0.0.1,$SQL_PORT
+PG="Host=localhost;Username=valsalio_pg;Password=valsalio_pg;Database=dralanix"
+
 build() {
     dotnet build ValsaLio.slnx -v q -nologo
 }
+
+# PostgreSQL with a new, empty database, then the SQL Server stand-in with the schema and any rows.
+start_sql_server() {
+    pg_lsclusters -h | while read -r ver name _; do pg_ctlcluster "$ver" "$name" start &>/dev/null || true; done
+    su postgres -c "psql -qv ON_ERROR_STOP=1" >/dev/null <<SQL
+SET client_min_messages = warning;
+SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = 'dralanix';
+DROP DATABASE IF EXISTS dralanix;
+DO \$\$ BEGIN CREATE ROLE valsalio_pg LOGIN SUPERUSER PASSWORD 'valsalio_pg'; EXCEPTION WHEN duplicate_object THEN NULL; END \$\$;
+CREATE DATABASE dralanix OWNER valsalio_pg;
+SQL
+    pkill -f "SqlServer.dll --port $SQL_PORT" || true
+    dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port $SQL_PORT --login $SQL_LOGIN --password $SQL_PASSWORD \
+        --postgres "$PG" 002_ValsaLio/src/Schema.sql "$@" &
+    for _ in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$SQL_PORT) 2>/dev/null && return; sleep 0.2; done
+    echo "the SQL Server stand-in did not start" >&2; exit 1
+}
+trap 'kill $(jobs -p) 2>/dev/null || true' EXIT
 
 case "${1:-}" in
 test)
     build
     export MONO_EVENTLOG_TYPE=local:$ROOT/.run/test/eventlog MONO_REGISTRY_PATH=$ROOT/.run/test/registry
     rm -rf .run/test && mkdir -p .run/test/eventlog
+    start_sql_server
     dotnet test ValsaLio.slnx --no-build
     ;;
 ValsaLio | AutoPO)
     build
     [ "$1" = ValsaLio ] && dir=$ROOT/002_ValsaLio/src/bin/Debug/net48 || dir=$ROOT/001_AutoPO/src/AutoPO/bin/Debug/net48
     mono stubs/RegImport/bin/Debug/net48/RegImport.exe 002_ValsaLio/src/Paths.reg
-    exec mono-service --debug -l:/var/lib/valsalio/$1.lock -d:$dir $dir/$1.exe
+    start_sql_server
+    mono-service --debug -l:/var/lib/valsalio/$1.lock -d:$dir $dir/$1.exe
     ;;
 *)
     sed -n '2,5p' "$0"; exit 2 ;;
