@@ -20,7 +20,7 @@ DO $$ BEGIN
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
 CREATE OR REPLACE FUNCTION object_id(text) RETURNS integer LANGUAGE sql STABLE
-    AS $$SELECT to_regclass(regexp_replace($1, '^\[?dbo\]?\.|\[|\]', '', 'gi'))::oid::integer$$;
+    AS $$SELECT to_regclass(NULLIF(regexp_replace($1, '^\[?dbo\]?\.|\[|\]', '', 'gi'), ''))::oid::integer$$;
 CREATE OR REPLACE VIEW syscolumns AS
     SELECT a.attrelid::integer AS id, a.attname::citext AS name,
         CASE t.typname WHEN 'citext' THEN 231 WHEN 'int4' THEN 56 WHEN 'int2' THEN 52 WHEN 'int8' THEN 127 WHEN 'bool' THEN 104
