@@ -4,6 +4,7 @@
 #   ./run.sh ValsaLio | AutoPO [ROWS.sql ...]
 #                               import Paths.reg and run that program under mono-service, with the
 #                               rows of the T-SQL files in its database
+#   ./run.sh install            run ProjectInstaller with Mono's installutil.exe on ValsaLio.exe
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -75,6 +76,10 @@ ValsaLio | AutoPO)
     rm -f /var/lib/valsalio/$prog.lock   # left behind by a run that was killed, it stops the start
     mono-service --debug -l:/var/lib/valsalio/$prog.lock -d:$dir $dir/$prog.exe
     ;;
+install)
+    build
+    mono "$(dirname "$(command -v mono)")/../lib/mono/4.5/installutil.exe" 002_ValsaLio/src/bin/Debug/net48/ValsaLio.exe
+    ;;
 *)
-    sed -n '2,7p' "$0"; exit 2 ;;
+    sed -n '2,8p' "$0"; exit 2 ;;
 esac

@@ -534,6 +534,8 @@ namespace ValsaLio
                                     MailMessage eMail = new MailMessage(ConnInfo.SMTPFromAddress, emailAdd);
 
                                     eMail.Subject = "Dralanix Automated Report - " + RptCategory + ":" + RptDesc;
+                                    // Mono's SmtpClient cannot send attachments on a message without a body.
+                                    eMail.Body = "";
 
                                     att = new Attachment(theFileName);
                                     eMail.Attachments.Add(att);

@@ -129,6 +129,8 @@ namespace CrystalDecisions.CrystalReports.Engine
             if (!File.Exists(filename))
                 throw new FileNotFoundException("Load report failed: " + filename, filename);
             fileName = filename;
+            // A placeholder design holds its saved record selection formula as plain text.
+            DataDefinition.RecordSelectionFormula = File.ReadAllText(filename);
         }
 
         public void SetDatabaseLogon(string user, string password, string server, string database)

@@ -9,27 +9,27 @@ namespace ValsaLio.Tests
         [Fact]
         public void RegistryValuesWithEncodedPasswordGiveConnectionString()
         {
-            PathsKey.Write(PathsKey.Values("127.0.0.1,14999", "Rep0rts1"));
+            PathsKey.Write(PathsKey.Values(Harness.Server, "Rep0rts1"));
             new ValsaLio();
-            Assert.Equal("Data Source=127.0.0.1,14999;Initial Catalog=Dralanix;Persist Security Info=True;" +
+            Assert.Equal("Data Source=" + Harness.Server + ";Initial Catalog=Dralanix;Persist Security Info=True;" +
                 "User ID=valsalio;Password=Rep0rts1;Connect Timeout=90", new ConnectionInfo().ConnString);
         }
 
         [Fact]
         public void WinAuthOneGivesIntegratedSecurity()
         {
-            var values = PathsKey.Values("127.0.0.1,14999", "Rep0rts1");
+            var values = PathsKey.Values(Harness.Server, "Rep0rts1");
             values["WinAuth"] = "1";
             PathsKey.Write(values);
             new ValsaLio();
-            Assert.Equal("Data Source=127.0.0.1,14999;Initial Catalog=Dralanix;Persist Security Info=True;" +
+            Assert.Equal("Data Source=" + Harness.Server + ";Initial Catalog=Dralanix;Persist Security Info=True;" +
                 "Connect Timeout=90;Integrated Security=True", new ConnectionInfo().ConnString);
         }
 
         [Fact]
         public void MissingValueMakesConstructorThrow()
         {
-            var values = PathsKey.Values("127.0.0.1,14999", "Rep0rts1");
+            var values = PathsKey.Values(Harness.Server, "Rep0rts1");
             values.Remove("Custom");
             PathsKey.Write(values);
             Assert.ThrowsAny<Exception>(() => new ValsaLio());
