@@ -184,8 +184,8 @@ namespace SqlServerStandIn
                 {
                     foreach (var p in parameters ?? new List<KeyValuePair<string, object>>())
                     {
-                        // Text goes untyped so that PostgreSQL types it from its use (citext compares without case).
-                        var parameter = p.Value is string ? new NpgsqlParameter(p.Key, NpgsqlDbType.Unknown) : new NpgsqlParameter { ParameterName = p.Key };
+                        // Text and nulls go untyped so that PostgreSQL types them from their use (citext compares without case).
+                        var parameter = p.Value is string || p.Value == null ? new NpgsqlParameter(p.Key, NpgsqlDbType.Unknown) : new NpgsqlParameter { ParameterName = p.Key };
                         parameter.Value = p.Value ?? DBNull.Value;
                         cmd.Parameters.Add(parameter);
                     }
