@@ -67,8 +67,9 @@ namespace ValsaLio.Tests
         public void FailureInACycleIsLoggedAndTheTimerGoesOn()
         {
             WriteIni("0", "not a time");
+            int before = Harness.EventLog("Application").Count;
             Harness.Cycle(Service);
-            Assert.Contains(Harness.EventLog("Application"), m => m.Contains(" failed. Message: "));
+            Assert.Contains(Harness.EventLog("Application").Skip(before), m => m.Contains(" failed. Message: "));
             var timer = (Timer)typeof(ValsaLio).GetField("timerCheckReports", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Service);
             Assert.True(timer.Enabled);
             timer.Stop();

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -144,8 +143,9 @@ namespace ValsaLio.Tests
             AddReport("Report", "next");
             Harness.Execute("UPDATE Report SET Name = 'Missing.rpt' WHERE MyGroup = 'missing'");
             Harness.Execute("UPDATE Report SET ToFile = 0, ToEmail = 1, EmailAddress = 'nobody' WHERE MyGroup = 'nobody'");
+            int before = Harness.EventLog("Application").Count;
             Harness.Cycle(Service);
-            var log = Harness.EventLog("Application");
+            var log = Harness.EventLog("Application").Skip(before).ToList();
             Assert.Contains(log, m => m.StartsWith("Missing.rpt failed. Message: "));
             Assert.Contains(log, m => m.StartsWith("Blank.rpt failed. Message: "));
             Assert.True(File.Exists(OutPath("next.txt")));
