@@ -9,6 +9,8 @@ namespace SqlServerStandIn
 {
     internal sealed class TokenWriter
     {
+        /// <summary>LCID 0x0409, case-insensitive, sort id 52 (SQL_Latin1_General_CP1_CI_AS).</summary>
+        public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         private static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
         private readonly MemoryStream buffer = new MemoryStream();
         private readonly List<Type> columnTypes = new List<Type>();
@@ -54,7 +56,7 @@ namespace SqlServerStandIn
                 else if (type == typeof(long)) Byte(0x26).Byte(8);
                 else if (type == typeof(DateTime)) Byte(0x6F).Byte(8);
                 else if (type == typeof(double) || type == typeof(float) || type == typeof(decimal)) Byte(0x6D).Byte(8);
-                else Byte(0xE7).UShort(8000).Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 });
+                else Byte(0xE7).UShort(8000).Bytes(Collation);
                 BVarChar(rd.GetName(i));
             }
             return this;

@@ -141,8 +141,7 @@ namespace SqlServerStandIn
             w.Byte(0xAD).UShort(Encoding.Unicode.GetByteCount("Microsoft SQL Server") + 10).Byte(1).Bytes(new byte[] { 0x74, 0, 0, 0x04 })
                 .BVarChar("Microsoft SQL Server").Bytes(new byte[] { 15, 0, 0x07, 0xD0 });
             w.EnvChange(1, database).EnvChange(4, PacketSize.ToString());
-            // Collation: LCID 0x0409, case-insensitive, sort id 52 (SQL_Latin1_General_CP1_CI_AS).
-            w.Byte(0xE3).UShort(8).Byte(7).Byte(5).Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }).Byte(0);
+            w.Byte(0xE3).UShort(8).Byte(7).Byte(5).Bytes(TokenWriter.Collation).Byte(0);
             Send(w.Done(TokenDone, 0, 0));
             return true;
         }

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Timers;
-using System.Reflection;
 using Xunit;
 
 namespace ValsaLio.Tests
@@ -70,7 +68,7 @@ namespace ValsaLio.Tests
             int before = Harness.EventLog("Application").Count;
             Harness.Cycle(Service);
             Assert.Contains(Harness.EventLog("Application").Skip(before), m => m.Contains(" failed. Message: "));
-            var timer = (Timer)typeof(ValsaLio).GetField("timerCheckReports", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Service);
+            var timer = Harness.Timer(Service);
             Assert.True(timer.Enabled);
             timer.Stop();
         }

@@ -30,7 +30,12 @@ namespace ValsaLio.Tests
         public static void Start(ValsaLio service)
         {
             Invoke(service, "OnStart", new object[] { new string[0] });
-            ((Timer)typeof(ValsaLio).GetField("timerCheckReports", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service))?.Stop();
+            Timer(service)?.Stop();
+        }
+
+        public static Timer Timer(ValsaLio service)
+        {
+            return (Timer)typeof(ValsaLio).GetField("timerCheckReports", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
         }
 
         public static void Cycle(ValsaLio service)
