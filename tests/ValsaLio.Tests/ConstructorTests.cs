@@ -9,8 +9,7 @@ namespace ValsaLio.Tests
         [Fact]
         public void RegistryValuesWithEncodedPasswordGiveConnectionString()
         {
-            PathsKey.Write(PathsKey.Values(Harness.Server, "Rep0rts1"));
-            new ValsaLio();
+            Harness.NewService();
             Assert.Equal("Data Source=" + Harness.Server + ";Initial Catalog=Dralanix;Persist Security Info=True;" +
                 "User ID=valsalio;Password=Rep0rts1;Connect Timeout=90", new ConnectionInfo().ConnString);
         }
@@ -18,10 +17,7 @@ namespace ValsaLio.Tests
         [Fact]
         public void WinAuthOneGivesIntegratedSecurity()
         {
-            var values = PathsKey.Values(Harness.Server, "Rep0rts1");
-            values["WinAuth"] = "1";
-            PathsKey.Write(values);
-            new ValsaLio();
+            Harness.NewService(values => values["WinAuth"] = "1");
             Assert.Equal("Data Source=" + Harness.Server + ";Initial Catalog=Dralanix;Persist Security Info=True;" +
                 "Connect Timeout=90;Integrated Security=True", new ConnectionInfo().ConnString);
         }
@@ -29,10 +25,7 @@ namespace ValsaLio.Tests
         [Fact]
         public void MissingValueMakesConstructorThrow()
         {
-            var values = PathsKey.Values(Harness.Server, "Rep0rts1");
-            values.Remove("Custom");
-            PathsKey.Write(values);
-            Assert.ThrowsAny<Exception>(() => new ValsaLio());
+            Assert.ThrowsAny<Exception>(() => Harness.NewService(values => values.Remove("Custom")));
         }
     }
 }
