@@ -146,7 +146,10 @@ namespace CrystalDecisions.CrystalReports.Engine
                 "Format: " + options.ExportFormatType,
             };
             if (csv != null)
+            {
                 lines.Add("Separator: " + csv.SeparatorText);
+                lines.Add("Delimiter: " + csv.Delimiter);
+            }
             lines.Add("Formula: " + DataDefinition.RecordSelectionFormula);
             ParameterValues name = DataDefinition.ParameterFields["name"].CurrentValues;
             lines.Add("name: " + (name.Count > 0 ? name[0].Value : ""));
