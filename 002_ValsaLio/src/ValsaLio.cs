@@ -23,6 +23,8 @@ namespace ValsaLio
 
         public EventLog AutoReportsLog;
         protected Timer timerCheckReports;
+        // The minute whose reports the last cycle checked, as yyyy-MM-dd HH:mm.
+        private string lastCheckedMinute = "";
 
         /// <summary>
         /// Returns the default when the section or key is missing, and keeps at most nSize - 1
@@ -103,8 +105,8 @@ namespace ValsaLio
         }
 
         /// <summary>
-        /// Records this build's version for this machine in the Version table, then starts the
-        /// report timer.
+        /// Starts the report timer, then records this build's version for this machine in the
+        /// Version table.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -112,16 +114,25 @@ namespace ValsaLio
             {
                 AutoReportsLog.WriteEntry("ValsaLio Service Started.", EventLogEntryType.Information);
 
+                // 50,000 ms is under a minute, so while a cycle's work stays short every HH:mm
+                // value is seen by at least one tick; two ticks can also fall in the same minute,
+                // which OnElapsedTime checks only once.
+                timerCheckReports = new Timer(50000);
+                timerCheckReports.Elapsed += new System.Timers.ElapsedEventHandler(this.OnElapsedTime);
+                timerCheckReports.Start();
+
                 ConnectionInfo conns = new ConnectionInfo();
                 string sVer = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
                 SqlConnection vconn = new SqlConnection(conns.ConnString);
 
-                SqlCommand vcmd = new SqlCommand("SELECT COUNT(*) FROM Version WHERE Program = 'ValsaLio'", vconn);
+                SqlCommand vcmd = new SqlCommand("SELECT COUNT(*) FROM Version WHERE Program = 'ValsaLio' AND ComputerName = @ComputerName", vconn);
+                vcmd.Parameters.AddWithValue("@ComputerName", System.Environment.MachineName.ToString());
                 vconn.Open();
                 int rsCount = Convert.ToInt32(vcmd.ExecuteScalar());
                 vconn.Close();
                 vcmd.CommandText = "";
+                vcmd.Parameters.Clear();
 
                 if (rsCount == 0)
                 {
@@ -142,17 +153,11 @@ namespace ValsaLio
                     vcmd.ExecuteNonQuery();
                     vconn.Close();
                 }
-
-                // 50,000 ms is under a minute, so while a cycle's work stays short every HH:mm
-                // value is seen by at least one tick; two ticks can also fall in the same minute.
-                timerCheckReports = new Timer(50000);
-                timerCheckReports.Elapsed += new System.Timers.ElapsedEventHandler(this.OnElapsedTime);
-                timerCheckReports.Start();
             }
             catch (Exception e)
             {
-                // Any failure above is only logged. If it happens before the timer is created, no
-                // reports are checked until the service restarts.
+                // Any failure above is only logged. The timer is started first, so the cycles
+                // still check reports, for example once the database can be reached.
                 AutoReportsLog.WriteEntry("Error starting the ValsaLio service. Error: " + e.Message + Environment.NewLine + e.StackTrace, EventLogEntryType.Error);
             }
         }
@@ -270,6 +275,9 @@ namespace ValsaLio
                         int dayOfWk = (int)dtNow.DayOfWeek + 1;
                         int dayOfMon = dtNow.Day;
                         string timeNow = dtNow.ToString("HH:mm");
+                        // A second tick in a minute already checked runs nothing.
+                        if (dtNow.ToString("yyyy-MM-dd HH:mm") == lastCheckedMinute) return;
+                        lastCheckedMinute = dtNow.ToString("yyyy-MM-dd HH:mm");
 
                         // Style 108 renders PrintTime as hh:mi:ss and LEFT(..., 5) keeps hh:mi, so
                         // 14:05:30 becomes "14:05" to match timeNow. A null PrintTime becomes ''
@@ -290,11 +298,10 @@ namespace ValsaLio
                                 toRun.GenerateReport(conns.RptFile, false, conns.RptCategory);
                             }
                         }
-                        else
                         {
-                            // Custom is queried only when no daily standard report matched this
-                            // minute. It needs its own connection because repRd still holds vconn,
-                            // and a connection allows one open reader unless
+                            // Custom is queried whether or not a daily standard report matched
+                            // this minute. It needs its own connection because repRd still holds
+                            // vconn, and a connection allows one open reader unless
                             // MultipleActiveResultSets is set.
                             SqlConnection customConn = new SqlConnection(conns.ConnString);
                             SqlCommand customCmd = new SqlCommand("SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Daily = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime", customConn);
@@ -336,10 +343,8 @@ namespace ValsaLio
                                 toRun.GenerateReport(conns.RptFile, false, conns.RptCategory);
                             }
                         }
-                        else
                         {
-                            // Same rule as the daily Custom query: only reached when no weekly
-                            // standard report matched, on a separate connection.
+                            // Same rule as the daily Custom query, on a separate connection.
                             SqlConnection customConn2 = new SqlConnection(conns.ConnString);
                             SqlCommand customCmd2 = new SqlCommand("SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Weekly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime" +
                                 " AND DayOfWeek = @DayOfWeek", customConn2);
@@ -383,10 +388,8 @@ namespace ValsaLio
                                 toRun.GenerateReport(conns.RptFile, false, conns.RptCategory);
                             }
                         }
-                        else
                         {
-                            // Same rule as the daily Custom query: only reached when no monthly
-                            // standard report matched, on a separate connection.
+                            // Same rule as the daily Custom query, on a separate connection.
                             SqlConnection customConn3 = new SqlConnection(conns.ConnString);
                             SqlCommand customCmd3 = new SqlCommand("SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Monthly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime" +
                                 " AND DayOfMonth = @DayOfMonth", customConn3);

@@ -15,21 +15,26 @@ namespace ValsaLio.Tests
             AddReport("Report", "daily");
             Harness.Cycle(Service);
             Assert.True(File.Exists(OutPath("daily.txt")));
+
+            File.Delete(OutPath("daily.txt"));
+            Harness.Cycle(Service);
+            Assert.False(File.Exists(OutPath("daily.txt")));
         }
 
         [Fact]
-        public void CustomRowRunsOnlyWhenNoReportRowMatched()
+        public void CustomRowsRunBesideTheReportRowsOfTheirMinute()
         {
             AddCompany("Contoso", Environment.MachineName);
-            AddReport("Custom", "custom");
-            AddReport("Report", "report");
+            foreach (string table in new[] { "Custom", "Report" })
+            {
+                AddReport(table, table + "-daily");
+                AddReport(table, table + "-weekly", "Weekly", (int)Now.DayOfWeek + 1);
+                AddReport(table, table + "-monthly", "Monthly", Now.Day);
+            }
             Harness.Cycle(Service);
-            Assert.True(File.Exists(OutPath("report.txt")));
-            Assert.False(File.Exists(OutPath("custom.txt")));
-
-            Harness.Execute("DELETE FROM Report");
-            Harness.Cycle(Service);
-            Assert.Contains("Report: " + Path.Combine(Folder, "Custom") + "\\Blank.rpt", File.ReadAllLines(OutPath("custom.txt")));
+            Assert.Equal(new[] { "Custom-daily.txt", "Custom-monthly.txt", "Custom-weekly.txt", "Report-daily.txt", "Report-monthly.txt", "Report-weekly.txt" },
+                Directory.GetFiles(Path.Combine(Folder, "Out")).Select(Path.GetFileName).OrderBy(f => f));
+            Assert.Contains("Report: " + Path.Combine(Folder, "Custom") + "\\Blank.rpt", File.ReadAllLines(OutPath("Custom-daily.txt")));
         }
 
         [Fact]

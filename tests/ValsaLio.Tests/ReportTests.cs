@@ -111,8 +111,11 @@ namespace ValsaLio.Tests
             Assert.All(messages, m => Assert.Contains("name=mail.txt", m));
             Assert.False(File.Exists(OutPath("mail.txt")));
 
+            // A restarted service, as the one above has already checked this minute.
             WriteIni("1", Now.AddHours(2).ToString("HH:mm"));
-            Harness.Cycle(Service);
+            ValsaLio restarted = new ValsaLio();
+            Harness.Start(restarted);
+            Harness.Cycle(restarted);
             Assert.True(File.Exists(OutPath("mail.txt")));
         }
 

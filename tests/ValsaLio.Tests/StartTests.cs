@@ -32,6 +32,7 @@ namespace ValsaLio.Tests
             Harness.Start(service);
             Assert.Contains(Harness.EventLog("AC Auto Reports Log"),
                 m => m.StartsWith("Error starting the ValsaLio service. Error: Login failed for user 'valsalio'."));
+            Assert.NotNull(Harness.Timer(service));
         }
     }
 }
