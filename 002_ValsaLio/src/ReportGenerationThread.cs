@@ -116,8 +116,10 @@ namespace ValsaLio
                     while (dr.Read())
                     {
                         IsDateRange = dr.GetInt32(1);
-                        StartDt = dr.GetString(2);
-                        EndDt = dr.GetString(3);
+                        // Style 101 text is month first in every culture, so it becomes this
+                        // culture's short date, the form the modes below and CrDateToStr use.
+                        StartDt = dr.GetString(2) == "" ? "" : DateTime.ParseExact(dr.GetString(2), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).ToShortDateString();
+                        EndDt = dr.GetString(3) == "" ? "" : DateTime.ParseExact(dr.GetString(3), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).ToShortDateString();
                         StartRg1 = dr.GetString(4);
                         EndRg1 = dr.GetString(5);
                         StartRg2 = dr.GetString(6);
@@ -136,6 +138,8 @@ namespace ValsaLio
                         RptDesc = dr.GetString(19);
                     }
                 }
+                dr.Close();
+                conn.Close();
 
 
                 // An empty file name falls back to the drive root plus the report name without
@@ -429,7 +433,7 @@ namespace ValsaLio
                         {
                             CharacterSeparatedValuesFormatOptions CrCharacterSeparatedValuesFormatOptions = new CharacterSeparatedValuesFormatOptions();
                             CrCharacterSeparatedValuesFormatOptions = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
-                            CrCharacterSeparatedValuesFormatOptions.Delimiter = "\n";
+                            CrCharacterSeparatedValuesFormatOptions.Delimiter = "\"";
                             if (ExportFileType == "Csv")
                                 CrCharacterSeparatedValuesFormatOptions.SeparatorText = ",";
                             else if (ExportFileType == "CharacterSeparated")
@@ -447,10 +451,8 @@ namespace ValsaLio
                         string theFileName = "";
                         if (AutoGenerateName)
                         {
-                            // In email mode the name is added straight onto ExportFileName, with
-                            // no backslash and with ".rpt" still in it, unlike the file branch
-                            // above.
-                            theFileName = ExportFileName + rptName + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Year.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + filenameext;
+                            // As in the file branch above, ExportFileName is treated as a folder.
+                            theFileName = ExportFileName + "\\" + rptName.Replace(".rpt", "") + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Year.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + filenameext;
                         }
                         else
                         {
@@ -465,7 +467,7 @@ namespace ValsaLio
                         {
                             CharacterSeparatedValuesFormatOptions CrCharacterSeparatedValuesFormatOptions = new CharacterSeparatedValuesFormatOptions();
                             CrCharacterSeparatedValuesFormatOptions = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
-                            CrCharacterSeparatedValuesFormatOptions.Delimiter = "\n";
+                            CrCharacterSeparatedValuesFormatOptions.Delimiter = "\"";
                             if (ExportFileType == "Csv")
                                 CrCharacterSeparatedValuesFormatOptions.SeparatorText = ",";
                             else if (ExportFileType == "CharacterSeparated")
@@ -522,6 +524,10 @@ namespace ValsaLio
                                     emailadd2 = cmd4.ExecuteScalar().ToString();
                                     conn2.Close();
                                 }
+                                finally
+                                {
+                                    conn2.Close();
+                                }
 
                                 char sep1 = ',';
                                 if (emailadd2.Contains(",")) sep1 = ',';
@@ -545,6 +551,9 @@ namespace ValsaLio
                                     smtpClient.EnableSsl = ConnInfo.SSL;
                                     smtpClient.Credentials = new System.Net.NetworkCredential(ConnInfo.SMTPUserID, ConnInfo.SMTPPassword);
                                     smtpClient.Send(eMail);
+                                    att.Dispose();
+                                    eMail.Dispose();
+                                    smtpClient.Dispose();
                                 }
                             }
                         }

@@ -1,8 +1,11 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 
 namespace ValsaLio.Tests
@@ -37,7 +40,7 @@ namespace ValsaLio.Tests
             }
             Harness.Cycle(Service);
             Assert.Equal(new[] { "Report: " + Path.Combine(Folder, "Reports") + "\\Blank.rpt", "Format: CharacterSeparatedValues",
-                "Separator: ,", "Formula: ", "name: Contoso", "subtitle: " }, Export("type0.csv"));
+                "Separator: ,", "Delimiter: \"", "Formula: ", "name: Contoso", "subtitle: " }, Export("type0.csv"));
             Assert.Contains("Separator: |", Export("type1.txt"));
             Assert.Contains("Separator: \t", Export("type2.txt"));
             Assert.Equal("Format: PortableDocFormat", Export("type3.pdf")[1]);
@@ -55,12 +58,22 @@ namespace ValsaLio.Tests
                 Harness.Execute("UPDATE Report SET ADateRange = @p0, DateField = 'Orders.OrderDate', AStartDate = '2026-01-05', " +
                     "AEndDate = '2026-02-07' WHERE MyGroup = @p1", mode, "mode" + mode);
             }
-            Harness.Cycle(Service);
+            // A day-first culture: the stored dates still read as month first.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                Harness.Cycle(Service);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             DateTime today = DateTime.Now.Date;
             Assert.Contains("Formula: " + Formula(new DateTime(2026, 1, 5), new DateTime(2026, 2, 7)), Export("mode0.txt"));
-            Assert.Contains("subtitle: \"From 01/05/2026 to 02/07/2026\"", Export("mode0.txt"));
+            Assert.Contains("subtitle: \"From 05/01/2026 to 07/02/2026\"", Export("mode0.txt"));
             Assert.Contains("Formula: " + Formula(today, today), Export("mode1.txt"));
-            Assert.Contains("subtitle: \"From " + today.ToShortDateString() + " to " + today.ToShortDateString() + "\"", Export("mode1.txt"));
+            Assert.Contains("subtitle: \"From " + today.ToString("dd/MM/yyyy") + " to " + today.ToString("dd/MM/yyyy") + "\"", Export("mode1.txt"));
             Assert.Contains("Formula: " + Formula(today.AddDays(-1), today.AddDays(-1)), Export("mode2.txt"));
             Assert.Contains("Formula: " + Formula(today.AddDays(-7), today), Export("mode3.txt"));
             Assert.Contains("Formula: " + Formula(today.AddDays(-30), today), Export("mode4.txt"));
@@ -110,6 +123,7 @@ namespace ValsaLio.Tests
             Assert.All(messages, m => Assert.Contains("Subject: Dralanix Automated Report - mail:Daily sales", m));
             Assert.All(messages, m => Assert.Contains("name=mail.txt", m));
             Assert.False(File.Exists(OutPath("mail.txt")));
+            Assert.DoesNotContain(OutPath("mail.txt"), OpenFiles());
 
             // A restarted service, as the one above has already checked this minute.
             WriteIni("1", Now.AddHours(2).ToString("HH:mm"));
@@ -117,6 +131,40 @@ namespace ValsaLio.Tests
             Harness.Start(restarted);
             Harness.Cycle(restarted);
             Assert.True(File.Exists(OutPath("mail.txt")));
+        }
+
+        /// <summary>The files this process holds open, as ls lists them (Linux /proc).</summary>
+        private static string OpenFiles()
+        {
+            var ls = Process.Start(new ProcessStartInfo("ls", "-l /proc/" + Process.GetCurrentProcess().Id + "/fd")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            string files = ls.StandardOutput.ReadToEnd();
+            ls.WaitForExit();
+            return files;
+        }
+
+        [Fact]
+        public void EachReportGivesItsConnectionsBack()
+        {
+            for (int i = 0; i < 6; i++)
+                AddReport("Report", "pool" + i);
+            // Idle connections left in the pool by earlier tests would hide new ones.
+            SqlConnection.ClearAllPools();
+            int before = SqlServerConnections();
+            Harness.Cycle(Service);
+            Assert.InRange(SqlServerConnections() - before, 0, 2);
+        }
+
+        /// <summary>Open TCP connections to the SQL Server stand-in's port (Linux /proc/net).</summary>
+        private static int SqlServerConnections()
+        {
+            string port = ":" + int.Parse(Harness.Server.Split(',')[1]).ToString("X4");
+            return new[] { "/proc/net/tcp", "/proc/net/tcp6" }.Where(File.Exists).SelectMany(File.ReadLines)
+                .Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Count(fields => fields.Length > 3 && fields[2].EndsWith(port) && fields[3] == "01");
         }
 
         [Fact]
