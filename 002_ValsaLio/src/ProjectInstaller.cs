@@ -82,7 +82,9 @@ namespace ValsaLio
                 EventLog eventLog = new EventLog();
                 eventLog.Source = eventSource;
                 eventLog.WriteEntry("The service could not be started. Please start the service manually. Error: " + ex.Message, EventLogEntryType.Error);
+                eventLog.Dispose();
             }
+            serviceController.Dispose();
         }
     }
 }
