@@ -35,7 +35,7 @@ CREATE DATABASE dralanix OWNER valsalio_pg;
 SQL
     pkill -f "SqlServer.dll --port $SQL_PORT" || true
     dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port $SQL_PORT --login $SQL_LOGIN --password $SQL_PASSWORD \
-        --postgres "$PG" 002_ValsaLio/src/Schema.sql "$@" &
+        --postgres "$PG" ValsaLio/Schema.sql "$@" &
     wait_port $SQL_PORT
 }
 
@@ -64,8 +64,8 @@ test)
     ;;
 ValsaLio | AutoPO)
     build
-    [ "$1" = ValsaLio ] && dir=$ROOT/002_ValsaLio/src/bin/Debug/net48 || dir=$ROOT/001_AutoPO/src/AutoPO/bin/Debug/net48
-    mono stubs/RegImport/bin/Debug/net48/RegImport.exe 002_ValsaLio/src/Paths.reg
+    [ "$1" = ValsaLio ] && dir=$ROOT/ValsaLio/bin/Debug/net48 || dir=$ROOT/AutoPO/bin/Debug/net48
+    mono stubs/RegImport/bin/Debug/net48/RegImport.exe ValsaLio/Paths.reg
     prog=$1; shift
     start_sql_server "$@"
     start_smtp /var/lib/valsalio/mail
@@ -78,7 +78,7 @@ ValsaLio | AutoPO)
     ;;
 install)
     build
-    mono "$(dirname "$(command -v mono)")/../lib/mono/4.5/installutil.exe" 002_ValsaLio/src/bin/Debug/net48/ValsaLio.exe
+    mono "$(dirname "$(command -v mono)")/../lib/mono/4.5/installutil.exe" ValsaLio/bin/Debug/net48/ValsaLio.exe
     ;;
 *)
     sed -n '2,8p' "$0"; exit 2 ;;
