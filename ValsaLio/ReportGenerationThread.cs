@@ -103,13 +103,13 @@ namespace ValsaLio
 
                 // Style 101 turns the stored dates into mm/dd/yyyy text, and ISNULL turns nulls
                 // into empty strings or 0 so the typed getters below never meet DBNull.
-                SqlCommand cmd1 = new SqlCommand("SELECT ISNULL(Name, ''), ISNULL(ADateRange, 0), ISNULL(CONVERT(VARCHAR, AStartDate, 101), ''), ISNULL(CONVERT(VARCHAR, AEndDate, 101), ''), ISNULL(AStartRange1, ''), ISNULL(AEndRange1, ''), ISNULL(AStartRange2, ''), ISNULL(AEndRange2, ''), ISNULL(ToPrint, 0), ISNULL(ToEmail, 0), ISNULL(ToFile, 0), ISNULL(AutoGenerateName, 0), ISNULL(EmailAddress, ''), ISNULL(FileName, ''), ISNULL(FileType, ''), ISNULL(DateField, ''), ISNULL(Field1, ''), ISNULL(Field2, ''), ISNULL(MyGroup, ''), ISNULL(Description, '') FROM " + tblName + " WHERE Name = @Name AND MyGroup = @MyGroup", conn);
-                cmd1.Parameters.AddWithValue("@Name", rptName ?? "");
-                cmd1.Parameters.AddWithValue("@MyGroup", theRptCategory ?? "");
+                SqlCommand settingsCmd = new SqlCommand("SELECT ISNULL(Name, ''), ISNULL(ADateRange, 0), ISNULL(CONVERT(VARCHAR, AStartDate, 101), ''), ISNULL(CONVERT(VARCHAR, AEndDate, 101), ''), ISNULL(AStartRange1, ''), ISNULL(AEndRange1, ''), ISNULL(AStartRange2, ''), ISNULL(AEndRange2, ''), ISNULL(ToPrint, 0), ISNULL(ToEmail, 0), ISNULL(ToFile, 0), ISNULL(AutoGenerateName, 0), ISNULL(EmailAddress, ''), ISNULL(FileName, ''), ISNULL(FileType, ''), ISNULL(DateField, ''), ISNULL(Field1, ''), ISNULL(Field2, ''), ISNULL(MyGroup, ''), ISNULL(Description, '') FROM " + tblName + " WHERE Name = @Name AND MyGroup = @MyGroup", conn);
+                settingsCmd.Parameters.AddWithValue("@Name", rptName ?? "");
+                settingsCmd.Parameters.AddWithValue("@MyGroup", theRptCategory ?? "");
 
                 conn.Open();
                 SqlDataReader dr;
-                dr = cmd1.ExecuteReader();
+                dr = settingsCmd.ExecuteReader();
                 if (dr.HasRows)
                 {
                     // If several rows match, the last one read wins.
@@ -188,18 +188,18 @@ namespace ValsaLio
                         break;
                 }
 
-                SqlConnection conn1 = new SqlConnection(ConnInfo.ConnString);
+                SqlConnection columnConn = new SqlConnection(ConnInfo.ConnString);
                 // Reads the column's xtype from syscolumns so the range can be written either
                 // quoted or bare. If no column matches, ExecuteScalar returns null,
                 // Convert.ToInt32 turns that into 0, and 0 falls to the numeric branch.
-                SqlCommand cmd2 = new SqlCommand("SELECT  xtype FROM dbo.syscolumns WHERE(id = OBJECT_ID(N'[dbo].[' + @Table + N']')) AND (name = @Field)", conn1);
-                cmd2.Parameters.AddWithValue("@Table", tbl);
-                cmd2.Parameters.AddWithValue("@Field", fld);
-                conn1.Open();
-                int col_datatype = Convert.ToInt32(cmd2.ExecuteScalar());
+                SqlCommand columnTypeCmd = new SqlCommand("SELECT  xtype FROM dbo.syscolumns WHERE(id = OBJECT_ID(N'[dbo].[' + @Table + N']')) AND (name = @Field)", columnConn);
+                columnTypeCmd.Parameters.AddWithValue("@Table", tbl);
+                columnTypeCmd.Parameters.AddWithValue("@Field", fld);
+                columnConn.Open();
+                int columnType = Convert.ToInt32(columnTypeCmd.ExecuteScalar());
                 // Only the xtype values listed here make the range compare as quoted text. Every
                 // other value compares as a bare number.
-                switch (col_datatype)
+                switch (columnType)
                 {
                     case (167):
                     case (35):
@@ -212,7 +212,7 @@ namespace ValsaLio
                         IsRange1Numeric = true;
                         break;
                 }
-                conn1.Close();
+                columnConn.Close();
 
                 // When RptField2 is empty, tbl and fld still hold Field1's table and column, so
                 // IsRange2Numeric ends up equal to IsRange1Numeric.
@@ -223,13 +223,13 @@ namespace ValsaLio
                     fld = split[1];
                 }
 
-                conn1 = new SqlConnection(ConnInfo.ConnString);
-                cmd2 = new SqlCommand("SELECT  xtype FROM dbo.syscolumns WHERE(id = OBJECT_ID(N'[dbo].[' + @Table + N']')) AND (name = @Field)", conn1);
-                cmd2.Parameters.AddWithValue("@Table", tbl);
-                cmd2.Parameters.AddWithValue("@Field", fld);
-                conn1.Open();
-                col_datatype = Convert.ToInt32(cmd2.ExecuteScalar());
-                switch (col_datatype)
+                columnConn = new SqlConnection(ConnInfo.ConnString);
+                columnTypeCmd = new SqlCommand("SELECT  xtype FROM dbo.syscolumns WHERE(id = OBJECT_ID(N'[dbo].[' + @Table + N']')) AND (name = @Field)", columnConn);
+                columnTypeCmd.Parameters.AddWithValue("@Table", tbl);
+                columnTypeCmd.Parameters.AddWithValue("@Field", fld);
+                columnConn.Open();
+                columnType = Convert.ToInt32(columnTypeCmd.ExecuteScalar());
+                switch (columnType)
                 {
                     case (167):
                     case (35):
@@ -242,7 +242,7 @@ namespace ValsaLio
                         IsRange2Numeric = true;
                         break;
                 }
-                conn1.Close();
+                columnConn.Close();
 
                 string strReportFilePath = "";
                 if (IsCustom)
@@ -431,8 +431,7 @@ namespace ValsaLio
                         // for CharacterSeparated and a tab for TabSeparated.
                         if (ExportFileType == "Csv" || ExportFileType == "CharacterSeparated" || ExportFileType == "TabSeparated")
                         {
-                            CharacterSeparatedValuesFormatOptions CrCharacterSeparatedValuesFormatOptions = new CharacterSeparatedValuesFormatOptions();
-                            CrCharacterSeparatedValuesFormatOptions = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
+                            CharacterSeparatedValuesFormatOptions CrCharacterSeparatedValuesFormatOptions = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
                             CrCharacterSeparatedValuesFormatOptions.Delimiter = "\"";
                             if (ExportFileType == "Csv")
                                 CrCharacterSeparatedValuesFormatOptions.SeparatorText = ",";
@@ -465,8 +464,7 @@ namespace ValsaLio
                         CrDiskFileDestinationOptions.DiskFileName = theFileName;
                         if (ExportFileType == "Csv" || ExportFileType == "CharacterSeparated" || ExportFileType == "TabSeparated")
                         {
-                            CharacterSeparatedValuesFormatOptions CrCharacterSeparatedValuesFormatOptions = new CharacterSeparatedValuesFormatOptions();
-                            CrCharacterSeparatedValuesFormatOptions = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
+                            CharacterSeparatedValuesFormatOptions CrCharacterSeparatedValuesFormatOptions = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
                             CrCharacterSeparatedValuesFormatOptions.Delimiter = "\"";
                             if (ExportFileType == "Csv")
                                 CrCharacterSeparatedValuesFormatOptions.SeparatorText = ",";
@@ -481,10 +479,10 @@ namespace ValsaLio
 
                         // Any file left at this path is deleted first, so the attachment is always
                         // this run's export.
-                        FileInfo fI1 = new FileInfo(theFileName);
-                        if (fI1.Exists)
+                        FileInfo oldExport = new FileInfo(theFileName);
+                        if (oldExport.Exists)
                         {
-                            fI1.Delete();
+                            oldExport.Delete();
                         }
 
                         CrPrintReport.Export(CrExportOptions);
@@ -505,36 +503,36 @@ namespace ValsaLio
                         {
                             if (item != "")
                             {
-                                SqlConnection conn2 = new SqlConnection(ConnInfo.ConnString);
-                                string emailadd2 = "";
+                                SqlConnection recipientConn = new SqlConnection(ConnInfo.ConnString);
+                                string recipientEmail = "";
                                 try
                                 {
-                                    SqlCommand cmd3 = new SqlCommand("SELECT EMail FROM Vend WHERE MyNo = @MyNo", conn2);
-                                    cmd3.Parameters.AddWithValue("@MyNo", item);
-                                    conn2.Open();
-                                    emailadd2 = cmd3.ExecuteScalar().ToString();
-                                    conn2.Close();
+                                    SqlCommand vendCmd = new SqlCommand("SELECT EMail FROM Vend WHERE MyNo = @MyNo", recipientConn);
+                                    vendCmd.Parameters.AddWithValue("@MyNo", item);
+                                    recipientConn.Open();
+                                    recipientEmail = vendCmd.ExecuteScalar().ToString();
+                                    recipientConn.Close();
                                 }
                                 catch
                                 {
-                                    conn2.Close();
-                                    SqlCommand cmd4 = new SqlCommand("SELECT EMail FROM MyUser WHERE MyUser = @MyUser", conn2);
-                                    cmd4.Parameters.AddWithValue("@MyUser", item);
-                                    conn2.Open();
-                                    emailadd2 = cmd4.ExecuteScalar().ToString();
-                                    conn2.Close();
+                                    recipientConn.Close();
+                                    SqlCommand userCmd = new SqlCommand("SELECT EMail FROM MyUser WHERE MyUser = @MyUser", recipientConn);
+                                    userCmd.Parameters.AddWithValue("@MyUser", item);
+                                    recipientConn.Open();
+                                    recipientEmail = userCmd.ExecuteScalar().ToString();
+                                    recipientConn.Close();
                                 }
                                 finally
                                 {
-                                    conn2.Close();
+                                    recipientConn.Close();
                                 }
 
-                                char sep1 = ',';
-                                if (emailadd2.Contains(",")) sep1 = ',';
-                                if (emailadd2.Contains(";")) sep1 = ';';
+                                char recipientSep = ',';
+                                if (recipientEmail.Contains(",")) recipientSep = ',';
+                                if (recipientEmail.Contains(";")) recipientSep = ';';
                                 // One stored email field can hold several addresses. Each address
                                 // gets its own message with its own attachment and SMTP client.
-                                string[] emailAddList = emailadd2.Split(sep1);
+                                string[] emailAddList = recipientEmail.Split(recipientSep);
                                 foreach (string emailAdd in emailAddList)
                                 { 
                                     MailMessage eMail = new MailMessage(ConnInfo.SMTPFromAddress, emailAdd);
@@ -563,10 +561,10 @@ namespace ValsaLio
                         // has been sent.
                         if (!ConnInfo.KeepFiles)
                         {
-                            FileInfo fI2 = new FileInfo(theFileName);
-                            if (fI2.Exists)
+                            FileInfo exportedFile = new FileInfo(theFileName);
+                            if (exportedFile.Exists)
                             {
-                                fI2.Delete();
+                                exportedFile.Delete();
                             }
                         }
                     }
@@ -609,7 +607,7 @@ namespace ValsaLio
         {
             ParameterValues currentParameterValues = new ParameterValues();
             ParameterDiscreteValue discreteParameterValue = new ParameterDiscreteValue();
-            discreteParameterValue.Value = (object)arrayList[0].ToString();
+            discreteParameterValue.Value = arrayList[0].ToString();
             currentParameterValues.Add(discreteParameterValue);
 
             ParameterFieldDefinitions crParameterFieldDefinitions;
@@ -627,20 +625,13 @@ namespace ValsaLio
         /// </summary>
         private string CrDateToStr(string strDateIn)
         {
-            System.Globalization.CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = ci;
-
             DateTime theDate = Convert.ToDateTime(strDateIn);
 
             string strDay = theDate.Day.ToString();
             string strMonth = theDate.Month.ToString();
             string strYear = theDate.Year.ToString();
 
-            string CrDateToStr;
-
-            CrDateToStr = strYear + "," + strMonth + "," + strDay;
-
-            return CrDateToStr;
+            return strYear + "," + strMonth + "," + strDay;
         }
 
     }

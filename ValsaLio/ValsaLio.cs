@@ -57,13 +57,11 @@ namespace ValsaLio
             Microsoft.Win32.RegistryKey pKey;
             Microsoft.Win32.RegistryKey priReg = Microsoft.Win32.Registry.LocalMachine;
 
-            int nSize = System.IntPtr.Size;
-
             string strSub = "";
 
             // A 32-bit process is redirected to Wow6432Node by the registry itself, and a 64-bit
             // process names that node directly, so both read the same 32-bit view.
-            if (nSize == 4)
+            if (System.IntPtr.Size == 4)
                 strSub = "Software\\Dralanix\\Paths";
             else
                 strSub = "Software\\Wow6432Node\\Dralanix\\Paths";
@@ -127,7 +125,7 @@ namespace ValsaLio
                 SqlConnection vconn = new SqlConnection(conns.ConnString);
 
                 SqlCommand vcmd = new SqlCommand("SELECT COUNT(*) FROM Version WHERE Program = 'ValsaLio' AND ComputerName = @ComputerName", vconn);
-                vcmd.Parameters.AddWithValue("@ComputerName", System.Environment.MachineName.ToString());
+                vcmd.Parameters.AddWithValue("@ComputerName", System.Environment.MachineName);
                 vconn.Open();
                 int rsCount = Convert.ToInt32(vcmd.ExecuteScalar());
                 vconn.Close();
@@ -138,7 +136,7 @@ namespace ValsaLio
                 {
                     vcmd.CommandText = "INSERT Version (Program, ComputerName, Version, LastStartup) " +
                         "VALUES ('ValsaLio', @ComputerName, @Version, GETDATE())";
-                    vcmd.Parameters.AddWithValue("@ComputerName", System.Environment.MachineName.ToString());
+                    vcmd.Parameters.AddWithValue("@ComputerName", System.Environment.MachineName);
                     vcmd.Parameters.AddWithValue("@Version", sVer);
                     vconn.Open();
                     vcmd.ExecuteNonQuery();
@@ -148,7 +146,7 @@ namespace ValsaLio
                 {
                     vcmd.CommandText = "UPDATE Version SET Version = @Version, LastStartup = GETDATE() WHERE Program = 'ValsaLio' AND ComputerName = @ComputerName";
                     vcmd.Parameters.AddWithValue("@Version", sVer);
-                    vcmd.Parameters.AddWithValue("@ComputerName", System.Environment.MachineName.ToString());
+                    vcmd.Parameters.AddWithValue("@ComputerName", System.Environment.MachineName);
                     vconn.Open();
                     vcmd.ExecuteNonQuery();
                     vconn.Close();
@@ -190,11 +188,10 @@ namespace ValsaLio
                     if (File.Exists(iniPath))
                     {
                         StringBuilder keep = new StringBuilder(50);
-                        string secPath = iniPath;
 
                         // Only exactly "1" turns keeping files on; blank or any other value turns
                         // it off.
-                        GetPrivateProfileString("AutoReports", "keepReports", "", keep, 50, secPath);
+                        GetPrivateProfileString("AutoReports", "keepReports", "", keep, 50, iniPath);
                         if (keep.ToString() == "")
                             conns.KeepFiles = false;
                         else
@@ -205,7 +202,7 @@ namespace ValsaLio
 
                         StringBuilder timeReset = new StringBuilder(10);
                         // A buffer of 10 keeps at most 9 characters, enough for an "HH:mm" value.
-                        GetPrivateProfileString("AutoReports", "resetTime", "", timeReset, 10, secPath);
+                        GetPrivateProfileString("AutoReports", "resetTime", "", timeReset, 10, iniPath);
                         conns.TimeToReset = timeReset.ToString();
 
                         // Blank means 23:59. Only the HH:mm part is compared, so "7:05" and
@@ -267,8 +264,7 @@ namespace ValsaLio
                     // activeServer stays blank and nothing runs.
                     if (activeServer.ToUpper() == acServer && !conns.AutoReportsOff)
                     {
-                        DateTime dtNow = new DateTime();
-                        dtNow = DateTime.Now;
+                        DateTime dtNow = DateTime.Now;
 
                         // DayOfWeek counts Sunday as 0, so this gives Sunday = 1 through Saturday
                         // = 7; a Wednesday gives 3 + 1 = 4.
@@ -345,13 +341,13 @@ namespace ValsaLio
                         }
                         {
                             // Same rule as the daily Custom query, on a separate connection.
-                            SqlConnection customConn2 = new SqlConnection(conns.ConnString);
-                            SqlCommand customCmd2 = new SqlCommand("SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Weekly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime" +
-                                " AND DayOfWeek = @DayOfWeek", customConn2);
-                            customCmd2.Parameters.AddWithValue("@PrintTime", timeNow);
-                            customCmd2.Parameters.AddWithValue("@DayOfWeek", dayOfWk);
-                            customConn2.Open();
-                            SqlDataReader customRd = customCmd2.ExecuteReader();
+                            SqlConnection customConn = new SqlConnection(conns.ConnString);
+                            SqlCommand customCmd = new SqlCommand("SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Weekly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime" +
+                                " AND DayOfWeek = @DayOfWeek", customConn);
+                            customCmd.Parameters.AddWithValue("@PrintTime", timeNow);
+                            customCmd.Parameters.AddWithValue("@DayOfWeek", dayOfWk);
+                            customConn.Open();
+                            SqlDataReader customRd = customCmd.ExecuteReader();
                             if (customRd.HasRows)
                             {
                                 while (customRd.Read())
@@ -364,7 +360,7 @@ namespace ValsaLio
                                 }
                             }
                             customRd.Close();
-                            customConn2.Close();
+                            customConn.Close();
                         }
                         repWeekRd.Close();
                         vconn.Close();
@@ -390,13 +386,13 @@ namespace ValsaLio
                         }
                         {
                             // Same rule as the daily Custom query, on a separate connection.
-                            SqlConnection customConn3 = new SqlConnection(conns.ConnString);
-                            SqlCommand customCmd3 = new SqlCommand("SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Monthly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime" +
-                                " AND DayOfMonth = @DayOfMonth", customConn3);
-                            customCmd3.Parameters.AddWithValue("@PrintTime", timeNow);
-                            customCmd3.Parameters.AddWithValue("@DayOfMonth", dayOfMon);
-                            customConn3.Open();
-                            SqlDataReader customRd = customCmd3.ExecuteReader();
+                            SqlConnection customConn = new SqlConnection(conns.ConnString);
+                            SqlCommand customCmd = new SqlCommand("SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Monthly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime" +
+                                " AND DayOfMonth = @DayOfMonth", customConn);
+                            customCmd.Parameters.AddWithValue("@PrintTime", timeNow);
+                            customCmd.Parameters.AddWithValue("@DayOfMonth", dayOfMon);
+                            customConn.Open();
+                            SqlDataReader customRd = customCmd.ExecuteReader();
                             if (customRd.HasRows)
                             {
                                 while (customRd.Read())
@@ -409,7 +405,7 @@ namespace ValsaLio
                                 }
                             }
                             customRd.Close();
-                            customConn3.Close();
+                            customConn.Close();
                         }
                         repMonthRd.Close();
                         vconn.Close();
@@ -439,7 +435,7 @@ namespace ValsaLio
         {
             string strReturn = string.Empty;
             StringBuilder sb = new StringBuilder(10);
-            int retVal = GetLocaleInfo(GetSystemDefaultLCID(), LOCALE_IDEFAULTANSICODEPAGE, sb, 10);
+            GetLocaleInfo(GetSystemDefaultLCID(), LOCALE_IDEFAULTANSICODEPAGE, sb, 10);
 
             for (int i = 0; i < strValue.Length; i++)
             {
@@ -452,8 +448,8 @@ namespace ValsaLio
                 // Only the first byte is used, so a character taking two bytes in that code page
                 // contributes its lead byte alone. A byte below 114 gives a negative int, which
                 // the unchecked cast wraps to a char near 0xFFFF.
-                char qwer = (char)(byteArray[0] - 114);
-                strReturn += qwer.ToString();
+                char decodedChar = (char)(byteArray[0] - 114);
+                strReturn += decodedChar.ToString();
             }
             return strReturn;
         }
